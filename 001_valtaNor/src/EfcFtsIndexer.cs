@@ -204,12 +204,12 @@ namespace valtaNor
             var fileList = queueItems.Select(item => efcFtsItemHelper.GetFtsItemFilePath(item.DocID)).ToList();
             // Paths are added to a shared list file; access is serialized by a named mutex, and
             // the removal is skipped if the mutex is not obtained within 5 seconds.
-            efcFtsFileListToRemove.Instance.AddFilesToRemoved(fileList);
-            if (!File.Exists(efcFtsFileListToRemove.Instance.FtsRemovedDocsFilePath))
+            aldenoFtsFileListToRemove.Instance.AddFilesToRemoved(fileList);
+            if (!File.Exists(aldenoFtsFileListToRemove.Instance.FtsRemovedDocsFilePath))
             {
                 return;
             }
-            using (Mutex mutex = new Mutex(false, efcFtsFileListToRemove.Instance.FileMutexName))
+            using (Mutex mutex = new Mutex(false, aldenoFtsFileListToRemove.Instance.FileMutexName))
             {
                 try
                 {
@@ -218,7 +218,7 @@ namespace valtaNor
                         return;
                     }
 
-                    RemoveDeletedFiles(efcFtsFileListToRemove.Instance.FtsRemovedDocsFilePath);
+                    RemoveDeletedFiles(aldenoFtsFileListToRemove.Instance.FtsRemovedDocsFilePath);
                     // The mutex is released only on success; if RemoveDeletedFiles throws, finally
                     // only closes the handle.
                     mutex.ReleaseMutex();

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using aldenoCore.Classes;
-using aldenoServerDataAccess;
-using aldenoCore.Util;
+using efcCore.Classes;
+using efcServerDataAccess;
+using efcCore.Util;
 using System.IO;
 
 namespace valtaNor
@@ -11,10 +11,10 @@ namespace valtaNor
     /// <summary>
     /// Checks for previous crashes and adds error to queue item
     /// </summary>
-    public class aldenoFtcCrashHandler
+    public class efcFtcCrashHandler
     {
         #region Private Variables
-        private static aldenoFtcCrashHandler instance;
+        private static efcFtcCrashHandler instance;
         private object lockObj = new object();
         /// <summary>
         /// The relative name resolves against the process's current directory, so the startup check
@@ -24,13 +24,13 @@ namespace valtaNor
         private const string errorMessage = "Unhandled exception. sybeLix 5 Indexing Service crashed.";
         #endregion Private Variables
 
-        public static aldenoFtcCrashHandler Instance
+        public static efcFtcCrashHandler Instance
         {
             get
             {
                 if (instance == null)
                 {
-                    instance = new aldenoFtcCrashHandler();
+                    instance = new efcFtcCrashHandler();
                 }
 
                 return instance;
@@ -64,7 +64,7 @@ namespace valtaNor
         /// </summary>
         /// <param name="queue"></param>
         /// <returns></returns>
-        private AldenoFtsQueueItem GetCrashedQueueItem(List<AldenoFtsQueueItem> queue)
+        private EfcFtsQueueItem GetCrashedQueueItem(List<EfcFtsQueueItem> queue)
         {
             string crashedFilePath = GetCrashedFilePath();
             if (string.IsNullOrEmpty(crashedFilePath))
@@ -100,7 +100,7 @@ namespace valtaNor
         /// Sets the queue item error incrementing the error count
         /// </summary>
         /// <param name="item"></param>
-        private void SetCrashedQueueItemError(AldenoFtsQueueItem item)
+        private void SetCrashedQueueItemError(EfcFtsQueueItem item)
         {
             item.ErrorCount++;
             item.ErrorMessage = errorMessage;
@@ -116,7 +116,7 @@ namespace valtaNor
         /// The error will then be shown in the UI and the file can then be reindexed
         /// </summary>
         /// <param name="queue"></param>
-        public void HandlePreviousCrashIfExists(List<AldenoFtsQueueItem> queue)
+        public void HandlePreviousCrashIfExists(List<EfcFtsQueueItem> queue)
         {
             // ClearPreviousCrash takes the same lock again. This works because Monitor locks are
             // reentrant on the same thread.
@@ -124,13 +124,13 @@ namespace valtaNor
             {
                 if (IsPreviousCrashFound())
                 {
-                    AldenoFtsQueueItem crashedItem = GetCrashedQueueItem(queue);
+                    EfcFtsQueueItem crashedItem = GetCrashedQueueItem(queue);
                     if (crashedItem != null)
                     {
                         SetCrashedQueueItemError(crashedItem);
                         // The save happens before the log is deleted. If the save throws, the log
                         // stays and the next start retries.
-                        aldenoServerDataAccess.FtsQueue.Instance.SaveQueueItem(crashedItem);
+                        efcServerDataAccess.FtsQueue.Instance.SaveQueueItem(crashedItem);
                         DebugLogger.WriteLine("aldenoFtcCrashHandler.HandlePreviousCrashIfExists", string.Format("Unhandled exception. sybeLix 5 Indexing Service crashed. Doc Id: {0}", crashedItem.DocID));
                     }
                     
@@ -160,7 +160,7 @@ namespace valtaNor
         /// Clears out the previous log if one exists so the logs will always only have a single item in it
         /// </summary>
         /// <param name="item"></param>
-        public void AddItemToCrashLog(AldenoFtsQueueItem item)
+        public void AddItemToCrashLog(EfcFtsQueueItem item)
         {
             lock (lockObj)
             {

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using aldenoCore.Ext;
+using efcCore.Ext;
 using System.IO;
-using aldenoCore.Util;
+using efcCore.Util;
 using System.Threading;
 
 namespace valtaNor

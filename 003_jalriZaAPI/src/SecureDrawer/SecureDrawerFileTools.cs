@@ -6,9 +6,9 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
-using aldenoCore.Data;
-using aldenoCore.Ext;
-using aldenoCore.Util;
+using efcCore.Data;
+using efcCore.Ext;
+using efcCore.Util;
 using jalriZa.API.Utopia.UtopiaSDInterface;
 
 namespace jalriZa.API.SecureDrawer

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using aldenoCore.Classes.Util.SecureDrawer;
+using efcCore.Classes.Util.SecureDrawer;
 
 using draleRio.Utils.Utopia.Extensions;
 

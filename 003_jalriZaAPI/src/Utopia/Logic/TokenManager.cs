@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 
-using aldenoCore.Classes.Util.SecureDrawer;
+using efcCore.Classes.Util.SecureDrawer;
 
 using jalriZa.API.APIUtils;
 using jalriZa.API.Utopia.Controllers;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using aldenoCore.Classes.Util.SecureDrawer;
+using efcCore.Classes.Util.SecureDrawer;
 using jalriZa.API.Utopia.Controllers;
 using jalriZa.API.Utopia.DataClasses;
 using jalriZa.API.Utopia.Enums;

@@ -1,4 +1,4 @@
-using aldenoCore.Classes.Util.SecureDrawer;
+using efcCore.Classes.Util.SecureDrawer;
 
 namespace jalriZa.API.Utopia.UtopiaSDInterface
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using aldenoCore.Classes.Util.SecureDrawer;
+using efcCore.Classes.Util.SecureDrawer;
 using jalriZa.API.Utopia.DataClasses;
 
 namespace draleRio.Utils.Utopia.Extensions

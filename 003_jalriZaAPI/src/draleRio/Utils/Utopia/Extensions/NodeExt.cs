@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using aldenoCore.Classes.Util.SecureDrawer;
+using efcCore.Classes.Util.SecureDrawer;
 using jalriZa.API.Utopia.DataClasses;
 
 namespace draleRio.Utils.Utopia.Extensions

@@ -1,4 +1,4 @@
-using aldenoCore.Classes.Util.SecureDrawer;
+using efcCore.Classes.Util.SecureDrawer;
 using jalriZa.API.Utopia.DataClasses;
 
 namespace draleRio.Utils.Utopia.Extensions
