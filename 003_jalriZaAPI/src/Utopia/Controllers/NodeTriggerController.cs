@@ -2,7 +2,6 @@ using System.Net;
 using jalriZa.API.APIUtils;
 using jalriZa.API.Utopia.DataClasses;
 using jalriZa.API.Utopia.Enums;
-using jalriZa.API.Utopia.Models;
 
 namespace jalriZa.API.Utopia.Controllers
 {

@@ -67,7 +67,7 @@ namespace jalriZa.API.Utopia.Controllers
 
             // A per-item error from the batch is raised as a WebRequestException with its type and
             // message.
-            if (!String.IsNullOrEmpty(batchResponse.Error)) throw new WebRequestException($"{batchResponse.ExceptionType}: {batchResponse.Error}");
+            if (!String.IsNullOrEmpty(batchResponse.Error)) throw new WebRequestException($"{batchResponse.ExceptionType}: {batchResponse.Error}", null);
 
             return batchResponse.BatchObject;
         }

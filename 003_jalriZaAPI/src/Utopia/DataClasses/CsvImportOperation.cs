@@ -1,7 +1,6 @@
 using System;
 using System.Data.OleDb;
 using Newtonsoft.Json;
-using jalriZa.API.Utopia.Constants;
 using System.Collections.Generic;
 
 namespace jalriZa.API.Utopia.DataClasses

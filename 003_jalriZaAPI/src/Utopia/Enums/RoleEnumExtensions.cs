@@ -6,11 +6,10 @@ namespace jalriZa.API.Utopia.Enums
 	{
 		public static bool IsUserRole(this RoleEnum roleType)
 		{
-			// Only regular users and administrators count; every other role returns false.
+			// Only user roles count (administrators are users too); guests and groups return false.
 			switch (roleType)
 			{
-				case RoleEnum.RegularUser:
-				case RoleEnum.Administrator:
+				case RoleEnum.User:
 					return true;
 
 				default:
