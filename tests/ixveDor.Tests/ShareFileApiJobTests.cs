@@ -254,7 +254,9 @@ namespace ixveDor.Tests
             var v1 = Upload("top", "a.txt", "one");
             Upload("top", "a.txt", "two");
             Api.SetShareFileCurrentVersion(Tokens, v1);
-            var current = Api.GetShareFileVersions(Tokens, v1)[0].Split('|')[0];
+            var versions = Api.GetShareFileVersions(Tokens, v1);
+            var current = versions[0].Split('|')[0];
+            Assert.Equal(3, versions.Count);
             Assert.Equal("one", Read(current));
             Assert.Equal(current, Api.GetFolderContent(Tokens, "top", null).Single().Id);
         }
