@@ -226,15 +226,11 @@ namespace jalriZa.API.SecureDrawer
             {
                 //Get a token from UO Passport
                 var token = OAuthController.GetTokenCredentials(username, password, mfa);
-                // This call runs before token is checked for null. If GetTokenCredentials returns
-                // null, the dereference throws here and the catch below turns it into a
-                // FaultException, not a fall-through to the legacy lookup.
-                var utoAccts = AuthenticationController.Get(token.AccessToken);
 
-                // The null checks come after token.AccessToken has already been read, so they only
-                // guard against a null AccessToken, not a null token.
                 if (token != null && token.AccessToken != null)
                 {
+                    var utoAccts = AuthenticationController.Get(token.AccessToken);
+
                     //If the current user has authorized accounts
                     if(utoAccts.AuthAccounts != null)
                     {
