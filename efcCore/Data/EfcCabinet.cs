@@ -1,0 +1,13 @@
+namespace efcCore.Data
+{
+    public enum GetCabinetsOption
+    {
+        All
+    }
+
+    public class EfcCabinet
+    {
+        public long CabinetID { get; set; }
+        public string Name { get; set; }
+    }
+}
