@@ -166,6 +166,7 @@ namespace valtaNor
                     }
                 }
 
+                this.DocText = string.Empty;
                 if (doc.HasOcrText)
                 {
                     var meta = efcDocument.GetEfcMeta(item.FilePath);

@@ -185,12 +185,12 @@ namespace valtaNor
                             Pulse();
                         }
                     }
+                }
 
-                    // delete list file
-                    if (File.Exists(deletedFilesFilePath))
-                    {
-                        File.Delete(deletedFilesFilePath);
-                    }
+                // delete list file
+                if (File.Exists(deletedFilesFilePath))
+                {
+                    File.Delete(deletedFilesFilePath);
                 }
             }
             catch (Exception ex)
