@@ -238,7 +238,16 @@ namespace dtSearch.Engine
                 lines.AddRange(Entries[name]);
                 lines.Add(string.Empty);
             }
-            File.WriteAllLines(path, lines);
+            // Written aside, then swapped in, so a reader never sees half an index.
+            File.WriteAllLines(path + ".new", lines);
+            if (File.Exists(path))
+            {
+                File.Replace(path + ".new", path, null);
+            }
+            else
+            {
+                File.Move(path + ".new", path);
+            }
         }
     }
 }

@@ -34,9 +34,9 @@ namespace valtaNor.Tests
             {
                 Thread.Sleep(2000);
             }
-            manager.Stop();
-            ((EfcFtsWatcher)Field(manager, "watcher").GetValue(manager)).Stop();
-            ((EfcFtsIndexer)Field(manager, "indexer").GetValue(manager)).Stop();
+            Stop(manager, "workerThread");
+            Stop(Field(manager, "watcher").GetValue(manager), "_workingThread");
+            Stop(Field(manager, "indexer").GetValue(manager), "workerThread");
 
             Assert.Equal(indexed, Entry(1) != null);
             Assert.Equal(indexed ? 0 : 1, Fresh());
@@ -166,8 +166,8 @@ namespace valtaNor.Tests
             }
             finally
             {
-                watcher.Stop();
-                indexer.Stop();
+                Stop(watcher, "_workingThread");
+                Stop(indexer, "workerThread");
             }
 
             Assert.Equal("alpha", Words(1));

@@ -18,6 +18,8 @@ namespace valtaNor.Tests
     public abstract class ServiceTest : IDisposable
     {
         protected readonly string Root = Path.Combine(Path.GetTempPath(), "valtaNorTest-" + Guid.NewGuid().ToString("N"));
+        private readonly string previousRoot = Environment.GetEnvironmentVariable("EFC_DATA_DIR");
+        private readonly string previousDirectory = Environment.CurrentDirectory;
 
         protected ServiceTest()
         {
@@ -30,7 +32,8 @@ namespace valtaNor.Tests
 
         public void Dispose()
         {
-            Environment.CurrentDirectory = Path.GetTempPath();
+            Environment.CurrentDirectory = previousDirectory;
+            Environment.SetEnvironmentVariable("EFC_DATA_DIR", previousRoot);
             Directory.Delete(Root, true);
         }
 
@@ -95,7 +98,20 @@ namespace valtaNor.Tests
             }
             finally
             {
-                indexer.Stop();
+                Stop(indexer, "workerThread");
+            }
+        }
+
+        /// <summary>
+        /// Stops the indexer, watcher or manager and waits for its thread to end.
+        /// </summary>
+        protected static void Stop(object target, string threadField)
+        {
+            var thread = (Thread)Field(target, threadField).GetValue(target);
+            target.GetType().GetMethod("Stop").Invoke(target, null);
+            if (thread != null)
+            {
+                thread.Join(10000);
             }
         }
 
