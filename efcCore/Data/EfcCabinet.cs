@@ -8,6 +8,5 @@ namespace efcCore.Data
     public class EfcCabinet
     {
         public long CabinetID { get; set; }
-        public string Name { get; set; }
     }
 }

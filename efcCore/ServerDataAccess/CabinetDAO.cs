@@ -12,8 +12,7 @@ namespace efcServerDataAccess
 
         public List<EfcCabinet> GetAllCabinets(GetCabinetsOption option)
         {
-            return EfcDatabase.Query("SELECT CabinetID, Name FROM Cabinets ORDER BY CabinetID",
-                r => new EfcCabinet { CabinetID = r.GetInt64(0), Name = r.GetString(1) });
+            return EfcDatabase.Query("SELECT CabinetID FROM Cabinets ORDER BY CabinetID", r => new EfcCabinet { CabinetID = r.GetInt64(0) });
         }
 
         /// <summary>

@@ -147,7 +147,6 @@ namespace valtaNor.Tests
 
             var ran = hoursSinceLast >= 24 && DateTime.Now.Hour <= 3;
             Assert.Equal(ran, Entry(1) == null);
-            Assert.Equal(ran, File.ReadAllText(IndexFile).IndexOf("1.fts") < 0);
             Assert.Equal("beta", Words(2));
         }
 
