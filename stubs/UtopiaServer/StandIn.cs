@@ -60,6 +60,8 @@ namespace UtopiaServer
         readonly Dictionary<string, Session> sessions = new Dictionary<string, Session>();
         readonly Dictionary<string, Session> legacySessions = new Dictionary<string, Session>();
         readonly Dictionary<string, long> downloads = new Dictionary<string, long>();
+        readonly Dictionary<string, HttpListenerContext> uploadsInFlight = new Dictionary<string, HttpListenerContext>();
+        readonly HashSet<string> cancelledUploads = new HashSet<string>();
         int nextId = 5000;
         readonly HttpListener utopia = new HttpListener(), legacy = new HttpListener();
 
@@ -170,8 +172,17 @@ namespace UtopiaServer
             try
             {
                 byte[] input;
+                // A legacy upload stream can be cancelled while its body is still coming in.
+                var upload = isLegacy && ctx.Request.Url.AbsolutePath.Equals("/SDObject/UploadFileStream", StringComparison.OrdinalIgnoreCase) ? ctx.Request.Headers["SdFileId"] ?? "" : null;
+                if (upload != null)
+                    lock (gate)
+                    {
+                        if (cancelledUploads.Remove(upload)) { ctx.Response.Abort(); return; }
+                        uploadsInFlight[upload] = ctx;
+                    }
                 // The body is read outside the lock, so an upload that never finishes holds no one up.
-                using (var ms = new MemoryStream()) { ctx.Request.InputStream.CopyTo(ms); input = ms.ToArray(); }
+                try { using (var ms = new MemoryStream()) { ctx.Request.InputStream.CopyTo(ms); input = ms.ToArray(); } }
+                finally { if (upload != null) lock (gate) uploadsInFlight.Remove(upload); }
                 object result;
                 lock (gate)
                 {
@@ -833,9 +844,12 @@ namespace UtopiaServer
                 }
                 case "/sdobject/uploadfilecancel":
                 {
-                    // Cancelling drops a file whose content never arrived.
+                    // Cancelling drops a file whose content never arrived, and cuts off its upload
+                    // stream if one is coming in (or refuses it when it comes).
                     var n = nodes.FirstOrDefault(x => x.Id.ToString() == h["SdFileId"] && x.AccountId == me.AccountId && x.Type == File);
                     if (n == null || n.Content != null) return false;
+                    if (uploadsInFlight.TryGetValue(h["SdFileId"], out var inFlight)) inFlight.Response.Abort();
+                    else cancelledUploads.Add(h["SdFileId"]);
                     Remove(n);
                     return true;
                 }

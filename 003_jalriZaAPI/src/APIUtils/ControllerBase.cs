@@ -96,7 +96,8 @@ namespace jalriZa.API.APIUtils
             {
                 using (var client = new WebClient())
                 {
-                    client.Headers = request.Headers;
+                    // Copied, not assigned: Mono's WebClient removes Accept from its own collection, which a request's collection refuses.
+                    client.Headers.Add(request.Headers);
                     client.UploadData(request.RequestUri, request.Method, data);
                 }
             }
