@@ -38,7 +38,7 @@ namespace UtopiaServer
         {
             public long Id; public int AccountId, Type; public long? ParentId; public string Name, CreatedBy;
             public long Size; public DateTime CreatedOn, ModifiedOn; public DateTime? Expires;
-            public string UploadId, Password; public byte[] Pending, Content; public long HighWater;
+            public string UploadId, ContentId, Password; public byte[] Pending, Content; public long HighWater;
         }
         class Session { public string Access, Refresh; public int UserId, AccountId, RoleId; public DateTime Expires; }
         class Fail : Exception
@@ -511,7 +511,7 @@ namespace UtopiaServer
             {
                 var me0 = RoleOf(SessionOf(q["accessToken"]));
                 var n = Find(Long(q["id"], "id"), me0, false);
-                if (n.Content == null || n.UploadId != q["fileIdentifier"]) throw Err(404, $"Node {n.Id} has no finished upload '{q["fileIdentifier"]}'.");
+                if (n.Content == null || n.ContentId != q["fileIdentifier"]) throw Err(404, $"Node {n.Id} has no finished upload '{q["fileIdentifier"]}'.");
                 return Served(n);
             }
 
@@ -634,6 +634,7 @@ namespace UtopiaServer
                     if (bool.TryParse(q["complete"], out var complete) && complete)
                     {
                         n.Content = n.Pending.Take((int)n.HighWater).ToArray();
+                        n.ContentId = n.UploadId;
                         n.Size = n.Content.Length;
                         n.Pending = null;
                         n.ModifiedOn = DateTime.UtcNow;
@@ -645,7 +646,7 @@ namespace UtopiaServer
                     var n = Writable(Long(q["id"], "id"), me, false);
                     if (n.Pending == null || n.UploadId != q["fileIdentifier"]) throw Err(404, $"Node {n.Id} has no open upload '{q["fileIdentifier"]}'.");
                     n.Pending = null;
-                    n.UploadId = n.Content == null ? null : n.UploadId;
+                    n.UploadId = n.ContentId;
                     return null;
                 }
                 case "filepassword POST":
@@ -859,7 +860,7 @@ namespace UtopiaServer
                     if (!PermFor(n, me).Write) throw LegacyErr(403, $"No write permission on node {n.Id}.");
                     n.Content = input;
                     n.Size = input.Length;
-                    n.UploadId = Guid.NewGuid().ToString("N");
+                    n.UploadId = n.ContentId = Guid.NewGuid().ToString("N");
                     if (!string.IsNullOrEmpty(h["Password"])) n.Password = h["Password"];
                     return true;
                 }

@@ -169,23 +169,17 @@ namespace jalriZaAPI.Tests
         }
 
         [Theory]
-        [InlineData("utopia", "Contracts", "Invoices")]
-        [InlineData("legacy", "Payroll", "Tax Returns")]
-        public void GetDrawers_GivesTheAccountsDrawers(string backend, string first, string second)
+        [InlineData("utopia", "Contracts", "Invoices", "Clients", "Harbor Legal")]
+        [InlineData("legacy", "Payroll", "Tax Returns", null, null)]
+        public void GetDrawers_GivesTheAccountsDrawersUnderTheirCabinets(string backend, string first, string second, string cabinet, string workspace)
         {
             var drawers = SecureDrawerApi.GetDrawers(Token(backend));
 
             Assert.Contains(first, drawers.Select(d => d.name));
             Assert.Contains(second, drawers.Select(d => d.name));
             Assert.All(drawers, d => Assert.True(d.isDrawer));
-        }
-
-        [Fact]
-        public void GetDrawers_Utopia_HangsEachDrawerUnderItsCabinetAndWorkspace()
-        {
-            var drawer = Drawer(Token("utopia"), "Contracts");
-
-            Assert.Equal(new[] { "Clients", "Harbor Legal" }, new[] { drawer.parent.name, drawer.parent.parent.name });
+            var parent = drawers.First(d => d.name == first).parent;
+            Assert.Equal(new[] { cabinet, workspace }, new[] { parent?.name, parent?.parent?.name });
         }
 
         [Theory]
