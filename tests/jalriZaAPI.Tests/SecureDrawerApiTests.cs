@@ -451,5 +451,14 @@ namespace jalriZaAPI.Tests
 
             Assert.Equal("Not Found: Node 999999 was not found.", fault.Message);
         }
+
+        [Fact]
+        public void AuthenticationGet_WithPassword_GivesATokenForTheUsersAccount()
+        {
+            var login = AuthenticationController.Get("ann@harbor.test", "ann-pass");
+
+            Assert.Equal(100, login.UserID);
+            Assert.Equal("Harbor Legal", AuthenticationController.Get(login.AccessToken.ToString()).AuthAccount.AccountName);
+        }
     }
 }
