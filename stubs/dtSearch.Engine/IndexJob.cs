@@ -126,7 +126,6 @@ namespace dtSearch.Engine
                     entry.Add(fields[i] + "\t" + fields[i + 1]);
                 }
                 entry.Add("words\t" + string.Join(" ", Words(text, options)));
-                index.Entries.Remove(source.DocName);
                 index.Entries[source.DocName] = entry;
 
                 sinceCommit += text.Length;
