@@ -371,6 +371,15 @@ namespace jalriZaAPI.Tests
             Assert.False(SecureDrawerApi.UploadFileCancel(token, file.id));
         }
 
+        [Fact]
+        public void UploadFileCancel_UtopiaToken_GoesToTheUtopiaSide()
+        {
+            var token = Token("utopia");
+            var file = Create(token, "utopia", "never-sent.bin", 10);
+
+            Assert.True(SecureDrawerApi.UploadFileCancel(token, file.id));
+        }
+
         [Theory]
         [InlineData("utopia", 1001, "ann@harbor.test", "Ann Harper")]
         [InlineData("legacy", 2001, "olga@oldmill.test", "Olga Mill")]

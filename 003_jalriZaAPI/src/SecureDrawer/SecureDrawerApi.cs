@@ -647,8 +647,8 @@ namespace jalriZa.API.SecureDrawer
         /// <returns>true on success otherwise returns false</returns>
         public static bool UploadFileCancel(string authToken, int SdFileID)
         {
-            // This method has no legacy-token check and always posts to the legacy endpoint,
-            // whatever kind of token is passed.
+            if (!AuthTokenUtils.IsLegacyAuthToken(authToken)) return UtopiaToSDObject.UploadFileCancel(authToken, SdFileID);
+
             try
             {
                 var url = SDBaseUrl + "SDObject/UploadFileCancel";
