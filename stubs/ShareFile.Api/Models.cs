@@ -39,7 +39,7 @@ namespace ShareFile.Api.Models
         public string Path { get; set; }
     }
 
-    public enum ShareType { Send }
+    public enum ShareType { Send, Request }
 
     public class ShareSettings
     {

@@ -7,6 +7,7 @@ using System.Text;
 using ixveDor.Classes;
 using ixveDor.Utils;
 using Newtonsoft.Json.Linq;
+using ShareFile.Api.Models;
 using ShareFileStandIn;
 using Xunit;
 
@@ -219,7 +220,7 @@ namespace ixveDor.Tests
             var folder = Api.CreateFolder(Tokens, "Inbox", "top");
             var link = Api.RequestFileWithLink(Tokens, folder, 4, true, false, 2);
             var share = Service.Shares.Single(s => s.Uri.AbsoluteUri == link);
-            Assert.Equal(new object[] { folder, 4, true }, new object[] { share.Parent.Id, share.MaxDownloads, share.RequireUserInfo });
+            Assert.Equal(new object[] { folder, 4, true, ShareType.Request }, new object[] { share.Parent.Id, share.MaxDownloads, share.RequireUserInfo, share.ShareType });
         }
 
         [Fact]

@@ -181,7 +181,7 @@ namespace ixveDor.Api
                             RequireLogin = false,
                             RequireUserInfo = requireUserInfo,
                             UsesStreamIDs = false,
-                            ShareType = ShareType.Send, 
+                            ShareType = ShareType.Request, 
                             Parent = new Folder { Id = folderId },
                             Settings = new ShareSettings { NotifyOnUse = notify }
                         };
