@@ -81,7 +81,7 @@ namespace valtaNor
             // every other case a placeholder text file is written so metadata still gets indexed.
             if (!string.IsNullOrEmpty(item.FilePath) && !this.IndexWithDummyFile)
             {
-                if (this.FileExtensionWhiteList.Contains(Path.GetExtension(doc.DisplayName)) || doc.HasOcrText)
+                if (doc != null && (this.FileExtensionWhiteList.Contains(Path.GetExtension(doc.DisplayName)) || doc.HasOcrText))
                 {
                     try
                     {

@@ -41,6 +41,8 @@ namespace valtaNor
                 }
                 workerThread = null;
             }
+            watcher.Stop();
+            indexer.Stop();
         }
 
         /// <summary>

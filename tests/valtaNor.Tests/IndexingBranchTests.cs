@@ -70,6 +70,7 @@ namespace valtaNor.Tests
         [InlineData("missing file", "Could not read the file")]
         [InlineData("unreadable", "Cannot read ")]
         [InlineData("missing doc", "Error adding the fields of document 1.")]
+        [InlineData("missing doc with its file", "Error adding the fields of document 1.")]
         public void ErroredItem_StaysQueuedAtNormalPriority(string fault, string message)
         {
             var path = AddDoc(1, "a.txt", "alpha", priority: 3);
@@ -81,9 +82,12 @@ namespace valtaNor.Tests
             {
                 File.WriteAllBytes(path, new byte[] { 0xFF, 0x41 });
             }
-            if (fault == "missing doc")
+            if (fault.StartsWith("missing doc"))
             {
                 Sql("DELETE FROM Docs");
+            }
+            if (fault == "missing doc")
+            {
                 Sql("UPDATE FtsQueue SET FilePath = ''");
             }
 

@@ -34,9 +34,12 @@ namespace valtaNor.Tests
             {
                 Thread.Sleep(2000);
             }
+            var watcher = Field(manager, "watcher").GetValue(manager);
+            var indexer = Field(manager, "indexer").GetValue(manager);
+            var threads = new[] { (Thread)Field(watcher, "_workingThread").GetValue(watcher), (Thread)Field(indexer, "workerThread").GetValue(indexer) };
             Stop(manager, "workerThread");
-            Stop(Field(manager, "watcher").GetValue(manager), "_workingThread");
-            Stop(Field(manager, "indexer").GetValue(manager), "workerThread");
+
+            Assert.All(threads, t => Assert.True(t == null || t.Join(10000)));
 
             Assert.Equal(indexed, Entry(1) != null);
             Assert.Equal(indexed ? 0 : 1, Fresh());
