@@ -115,6 +115,7 @@ namespace jalriZaAPI.Tests
             var login = SecureDrawerApi.GetLegacySDAccounts("olga@oldmill.test", "olga-pass").Single();
 
             Assert.Equal(new object[] { 50, 2001, true, "olga-pass" }, new object[] { login.accountID, login.loginID, login.isAdmin, login.password });
+            Assert.Equal("Mühle Bäckerei", SecureDrawerApi.GetLegacySDAccounts("jorg@muehle.test", "jorg-pass").Single().organization);
         }
 
         [Fact]
@@ -298,6 +299,25 @@ namespace jalriZaAPI.Tests
 
             Assert.Equal(seen, stream.Seen);
             Assert.Equal(length, UploadFolder(token, backend).sdFiles.Single(f => f.id == file.id).size);
+        }
+
+        /// <summary>Gives at most 1000 bytes a read, as network streams do.</summary>
+        class TrickleStream : MemoryStream
+        {
+            public TrickleStream(byte[] content) : base(content) { }
+            public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 1000));
+        }
+
+        [Fact]
+        public void Export_Utopia_StreamGivingShortReads_SendsEveryByte()
+        {
+            var token = Token("utopia");
+            var content = Bytes(100000);
+            var file = Create(token, "utopia", "trickle.bin", content.Length);
+
+            Assert.True(SecureDrawerFileUtility.Export(token, new TrickleStream(content), new AldenoFile { SizeInBytes = content.Length }, file.id, "", Guid.NewGuid().ToString()));
+
+            Assert.Equal(content, Import(token, file));
         }
 
         [Fact]

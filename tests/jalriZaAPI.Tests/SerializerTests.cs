@@ -1,5 +1,8 @@
 using efcCore.Classes.Util.SecureDrawer;
 using jalriZa.API.APIUtils;
+using jalriZa.API.Utopia.DataClasses;
+using jalriZa.API.Utopia.Enums;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace jalriZaAPI.Tests
@@ -26,6 +29,15 @@ namespace jalriZaAPI.Tests
         public void NamedFormatIsNotGuessed()
         {
             Assert.Null(Json.Deserialize<SdUserGroupInfo>("text/xml"));
+        }
+
+        [Fact]
+        public void TimeTrigger_ReadThroughTheBaseType_KeepsLockAndProtection()
+        {
+            var trigger = JsonConvert.DeserializeObject<NodeTrigger>("{\"trigger\":{\"triggerType\":1,\"isLocked\":true,\"protectionLevel\":2}}").Trigger;
+
+            Assert.IsType<TimeTrigger>(trigger);
+            Assert.Equal(new object[] { true, ProtectionLevelEnum.Delete }, new object[] { trigger.IsLocked, trigger.ProtectionLevel });
         }
 
         [Fact]

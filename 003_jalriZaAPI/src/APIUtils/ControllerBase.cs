@@ -153,7 +153,7 @@ namespace jalriZa.API.APIUtils
                 response = (HttpWebResponse)request.GetResponse();
                 using (var stream = response.GetResponseStream())
                 {
-                    if (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.NoContent)
+                    if ((int)response.StatusCode >= 200 && (int)response.StatusCode < 300)
                     {
                         using (var reader = new StreamReader(stream))
                         {
@@ -193,7 +193,7 @@ namespace jalriZa.API.APIUtils
                 response = (HttpWebResponse)request.GetResponse();
                 using (var stream = response.GetResponseStream())
                 {
-                    if (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.NoContent)
+                    if ((int)response.StatusCode >= 200 && (int)response.StatusCode < 300)
                     {
                         using (var reader = new StreamReader(stream))
                         {

@@ -103,10 +103,9 @@ namespace jalriZa.API.SecureDrawer
                 using (var sr = new StreamReader(response.GetResponseStream()))
                 {
                     var result = sr.ReadToEnd();
-                    // The body is round-tripped through ASCII bytes before it is parsed. Any
-                    // character outside ASCII becomes '?', so non-ASCII names in logins will not
-                    // survive.
-                    logins = Serializer.Deserialize<List<SdAccountLogin>>(new StreamReader(new MemoryStream(Encoding.ASCII.GetBytes(result))).ReadToEnd(), "none");
+                    // The body is round-tripped through UTF-8 bytes before it is parsed, so
+                    // non-ASCII names in logins survive.
+                    logins = Serializer.Deserialize<List<SdAccountLogin>>(new StreamReader(new MemoryStream(Encoding.UTF8.GetBytes(result))).ReadToEnd(), "none");
                 }
 
                 response.Close();

@@ -241,8 +241,8 @@ namespace jalriZa.API.SecureDrawer
                         if (request != null)
                         {
                             var response = (HttpWebResponse)request.GetResponse();
-                            response.Close();
                             success = response.StatusCode == HttpStatusCode.OK;
+                            response.Close();
                         }
                     }
                     catch (WebException)

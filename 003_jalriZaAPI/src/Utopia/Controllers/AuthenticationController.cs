@@ -27,13 +27,12 @@ namespace jalriZa.API.Utopia.Controllers
         }
 
         /// <summary>
-        /// Unlike the overload above, the token is not escaped, so characters reserved in URLs
-        /// would change the query.
+        /// Like the overload above, the token is URL-escaped.
         /// </summary>
         public static SelectAuthAccounts Get(string accessToken)
         {
             const string method = "GET";
-            var request = GetRequest(String.Format("Authentication?accessToken={0}", accessToken), method);
+            var request = GetRequest(String.Format("Authentication?accessToken={0}", Uri.EscapeDataString(accessToken)), method);
             request.ContentLength = 0;
 
             return ControllerBase.SendAndReceive<SelectAuthAccounts>(request);

@@ -12,9 +12,9 @@ namespace jalriZa.API.Utopia.Controllers
       public static HttpWebResponse Download(string accessToken, long id, string fileIdentifier)
       {
          const string method = "GET";
-         // The access token goes in the query string and is not escaped. The cookie parameter is
-         // ignored by GetRequest.
-         var request = GetRequest(string.Format("FileDownload?accessToken={0}&id={1}&fileIdentifier={2}", accessToken, id, fileIdentifier), accessToken, method);
+         // The access token goes in the query string, escaped like the file identifier. The cookie
+         // parameter is ignored by GetRequest.
+         var request = GetRequest(string.Format("FileDownload?accessToken={0}&id={1}&fileIdentifier={2}", System.Uri.EscapeDataString(accessToken), id, System.Uri.EscapeDataString(fileIdentifier)), accessToken, method);
          // The caller must dispose the returned response. A failed HTTP status throws
          // WebException.
          return request.GetResponse() as HttpWebResponse;

@@ -16,8 +16,8 @@ namespace jalriZa.API.Utopia.Controllers
       {
          const string method = "DELETE";
 
-         // fileIdentifier is not escaped before being placed in the query.
-         ControllerBase.SendAndReceive(GetRequest(string.Format("FileUpload?id={0}&fileIdentifier={1}", id, fileIdentifier), cookie, method));
+         // fileIdentifier is escaped before being placed in the query.
+         ControllerBase.SendAndReceive(GetRequest(string.Format("FileUpload?id={0}&fileIdentifier={1}", id, System.Uri.EscapeDataString(fileIdentifier)), cookie, method));
       }
 
       public static List<UploadFileResponse> Create(string cookie, List<UploadRequest> uploadRequests)
@@ -35,7 +35,7 @@ namespace jalriZa.API.Utopia.Controllers
       {
          const string method = "PUT";
 
-         ControllerBase.SendAndReceive(GetRequest(string.Format("FileUpload?id={0}&uploadIdentifier={1}&size={2}", id, uploadIdentifier, size), cookie, method));
+         ControllerBase.SendAndReceive(GetRequest(string.Format("FileUpload?id={0}&uploadIdentifier={1}&size={2}", id, System.Uri.EscapeDataString(uploadIdentifier), size), cookie, method));
       }
 
       public static void UploadChunk(string cookie, byte[] data, long id, string uploadIdentifier, long index)
@@ -44,7 +44,7 @@ namespace jalriZa.API.Utopia.Controllers
 
          // SendData is used because the body is raw bytes rather than JSON. complete=false marks a
          // chunk in the middle of the upload.
-         ControllerBase.SendData(GetRequest(string.Format("FileUpload?id={0}&uploadIdentifier={1}&index={2}&complete={3}", id, uploadIdentifier, index, false), cookie, method), data);
+         ControllerBase.SendData(GetRequest(string.Format("FileUpload?id={0}&uploadIdentifier={1}&index={2}&complete={3}", id, System.Uri.EscapeDataString(uploadIdentifier), index, false), cookie, method), data);
       }
 
       public static void UploadChunkComplete(string cookie, long id, string uploadIdentifier)
@@ -52,7 +52,7 @@ namespace jalriZa.API.Utopia.Controllers
          const string method = "PUT";
 
          // Index -1 marks completion without a final chunk.
-         ControllerBase.SendAndReceive(GetRequest(string.Format("FileUpload?id={0}&uploadIdentifier={1}&index={2}&complete={3}", id, uploadIdentifier, -1, true), cookie, method));
+         ControllerBase.SendAndReceive(GetRequest(string.Format("FileUpload?id={0}&uploadIdentifier={1}&index={2}&complete={3}", id, System.Uri.EscapeDataString(uploadIdentifier), -1, true), cookie, method));
       }
 
       public static void UploadChunkComplete(string cookie, long id, string uploadIdentifier, long index)
@@ -60,7 +60,7 @@ namespace jalriZa.API.Utopia.Controllers
          const string method = "PUT";
 
          // Completes the upload at a given index instead of -1.
-         ControllerBase.SendAndReceive(GetRequest(string.Format("FileUpload?id={0}&uploadIdentifier={1}&index={2}&complete={3}", id, uploadIdentifier, index, true), cookie, method));
+         ControllerBase.SendAndReceive(GetRequest(string.Format("FileUpload?id={0}&uploadIdentifier={1}&index={2}&complete={3}", id, System.Uri.EscapeDataString(uploadIdentifier), index, true), cookie, method));
       }
 
       public static HttpWebRequest GetRequest(string apiMethod, string cookie, string method = "POST")

@@ -14,9 +14,9 @@ namespace jalriZa.API.Utopia.Controllers
       {
          const string method = "PUT";
 
-         // The identifier is not escaped. The path begins with "?" because GetRequest appends it
+         // The identifier is escaped. The path begins with "?" because GetRequest appends it
          // directly to the controller name.
-         ControllerBase.SendAndReceive(GetRequest(string.Format("?id={0}&identifier={1}", nodeId, identifier), cookie, method));
+         ControllerBase.SendAndReceive(GetRequest(string.Format("?id={0}&identifier={1}", nodeId, System.Uri.EscapeDataString(identifier)), cookie, method));
       }
 
       public static long GetMapping(string cookie, string identifer)
@@ -25,7 +25,7 @@ namespace jalriZa.API.Utopia.Controllers
 
          // The query key is spelled "identifer", unlike "identifier" in AddMapping; the two must
          // stay as they are for this lookup to match the server.
-         return ControllerBase.SendAndReceive<long>(GetRequest(string.Format("?identifer={0}", identifer), cookie, method));
+         return ControllerBase.SendAndReceive<long>(GetRequest(string.Format("?identifer={0}", System.Uri.EscapeDataString(identifer)), cookie, method));
       }
 
       public static string GetMapping(string cookie, long nodeId)

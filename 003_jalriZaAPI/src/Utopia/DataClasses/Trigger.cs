@@ -131,8 +131,8 @@ namespace jalriZa.API.Utopia.DataClasses
     }
 
     /// <summary>
-    /// TimeTrigger declares its own IsLocked and ProtectionLevel, which hide the base properties of
-    /// the same JSON names, so values read through a Trigger reference may not match.
+    /// TimeTrigger declares its own IsLocked and ProtectionLevel, which keep their values in the
+    /// base properties of the same JSON names, so a Trigger reference reads the same values.
     /// </summary>
     public class TimeTrigger : Trigger
     {
@@ -140,7 +140,7 @@ namespace jalriZa.API.Utopia.DataClasses
         /// Gets if the trigger is locked.
         /// </summary>
         [JsonProperty("isLocked")]
-        public bool IsLocked { get; set; }
+        public new bool IsLocked { get { return base.IsLocked; } set { base.IsLocked = value; } }
 
         /// <summary>
         /// Gets time to trigger.
@@ -158,7 +158,7 @@ namespace jalriZa.API.Utopia.DataClasses
         /// Gets the protection level.
         /// </summary>
         [JsonProperty("protectionLevel")]
-        public ProtectionLevelEnum ProtectionLevel { get; set; }
+        public new ProtectionLevelEnum ProtectionLevel { get { return base.ProtectionLevel; } set { base.ProtectionLevel = value; } }
 
         /// <summary>
         /// Gets the trigger events.

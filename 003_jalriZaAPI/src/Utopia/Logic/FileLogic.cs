@@ -105,7 +105,7 @@ namespace jalriZa.API.Utopia.Logic
         {
             try
             {
-                int index = 0;
+                long index = 0;
                 // readSize shrinks only for the last partial chunk, after which the loop ends.
                 int readSize = chunkSize;
                 byte[] buffer = new byte[chunkSize];
@@ -125,9 +125,10 @@ namespace jalriZa.API.Utopia.Logic
                         buffer = new byte[readSize];
                     }
 
-                    // The read count is ignored; a short read would still advance index by
-                    // readSize.
-                    fileStream.Read(buffer, 0, readSize);
+                    // Read may return fewer bytes than asked, as network streams do, so it is
+                    // repeated until the chunk is full or the stream ends.
+                    int read = 0, got;
+                    while (read < readSize && (got = fileStream.Read(buffer, read, readSize - read)) > 0) read += got;
                     ManageThread(tasks, CreateFileTask(utCreds.AccessToken, node.Id, node.FileInfo.UploadIdentifier, buffer, index));
                     index = index + readSize;
                     // With 40960 of 100000 bytes sent this gives 40; the final chunk always
@@ -164,7 +165,7 @@ namespace jalriZa.API.Utopia.Logic
             }
         }
 
-        private static Action CreateFileTask(string authToken, long nodeId, string identifier, byte[] fileChunk, int position)
+        private static Action CreateFileTask(string authToken, long nodeId, string identifier, byte[] fileChunk, long position)
         {
             return (() =>
             {
@@ -178,10 +179,11 @@ namespace jalriZa.API.Utopia.Logic
             {
                 for (int i = 0; i < tasks.Length; i++)
                 {
-                    // Reuses a slot whose task is finished, faulted or canceled; otherwise it
-                    // polls every 10 ms until one frees.
+                    // Reuses a slot whose task is finished; a faulted or canceled chunk's error is
+                    // rethrown first. Otherwise it polls every 10 ms until one frees.
                     if (tasks[i] == null || (tasks[i].Status != System.Threading.Tasks.TaskStatus.Running && tasks[i].Status != System.Threading.Tasks.TaskStatus.WaitingToRun))
                     {
+                        tasks[i]?.Wait();
                         tasks[i] = System.Threading.Tasks.Task.Factory.StartNew(action);
                         return;
                     }

@@ -47,7 +47,7 @@ namespace jalriZa.API.Utopia.Logic
 
 		public static string GetMappingIdentifier(UtopiaTokenCredentials utCreds, int nodeId)
 		{
-			// Returns the stored mapping id for the node; if the lookup throws for any reason, a
+			// Returns the stored mapping id for the node; if the server has none (404 Not Found), a
 			// new GUID is created and stored.
 			string mapId = string.Empty;
 
@@ -55,10 +55,10 @@ namespace jalriZa.API.Utopia.Logic
 			{
 				mapId = LegacyFolderMappingController.GetMapping(utCreds.AccessToken, (long)nodeId);
 			}
-			catch
+			catch (System.Net.WebException e) when ((e.Response as System.Net.HttpWebResponse)?.StatusCode == System.Net.HttpStatusCode.NotFound)
 			{
-				// Any failure of GetMapping lands here, so a lookup error also creates a fresh
-				// mapping rather than surfacing.
+				// Only a missing mapping lands here; any other lookup error surfaces rather than
+				// creating a second mapping.
 				mapId = System.Guid.NewGuid().ToString();
 				LegacyFolderMappingController.AddMapping(utCreds.AccessToken, nodeId, mapId);
 			}

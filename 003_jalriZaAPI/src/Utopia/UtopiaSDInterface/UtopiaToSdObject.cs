@@ -22,9 +22,9 @@ namespace jalriZa.API.Utopia.UtopiaSDInterface
 				return null;
 			}
 
-			// FirstOrDefault may return null when no workspace has the caller's AccountID, and
-			// reading Permission then throws.
-			return workspaces.FirstOrDefault(x => x.AccountID == credentials.AccountID).Permission.ToSdFolderPermission();
+			// FirstOrDefault may return null when no workspace has the caller's AccountID; then no
+			// permission (null) is returned.
+			return workspaces.FirstOrDefault(x => x.AccountID == credentials.AccountID)?.Permission.ToSdFolderPermission();
 		}
 		
 		public static SdFolder GetFolder(string authToken, int NodeId)
