@@ -44,7 +44,7 @@ namespace valtaNor
         /// -1.
         /// </summary>
         private int currentItemIdx = -1;
-        private EfcFtsQueueItem GetNextItem()
+        private EfcFtsQueueItem GetCurrentItem()
         {
             if (currentItemIdx >= 0 && currentItemIdx < _items.Count)
             {
@@ -242,7 +242,7 @@ namespace valtaNor
 
                 ClearLastTempFile();
 
-                var item = GetNextItem();
+                var item = GetCurrentItem();
                 efcFtcCrashHandler.Instance.AddItemToCrashLog(item);
                 LoadDocInfo(item);
 
@@ -269,7 +269,7 @@ namespace valtaNor
 
                 currentItemIdx++;
 
-                var item = GetNextItem();
+                var item = GetCurrentItem();
                 docLoaded = true;
 
                 if (item != null)

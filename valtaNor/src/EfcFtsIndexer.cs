@@ -99,13 +99,11 @@ namespace valtaNor
 
         private static bool DoesIndexExist(string indexPath)
         {
-            bool result = false;
             // The index counts as existing only if the word list builder can open it.
             using (var wordListBuilder = new WordListBuilder())
             {
-                result = wordListBuilder.OpenIndex(indexPath);
+                return wordListBuilder.OpenIndex(indexPath);
             }
-            return result;
         }
 
         private void RunCompressIndexSchedule()
@@ -244,8 +242,7 @@ namespace valtaNor
             IndexWhiteList = new HashSet<string>();
             try
             {
-                var fileName = "IndexingExtensionsWhiteList.txt";
-                fileName = Path.Combine(EfcInstalls.Instance.Server.InstallDir, fileName);
+                var fileName = Path.Combine(EfcInstalls.Instance.Server.InstallDir, "IndexingExtensionsWhiteList.txt");
 
                 if (File.Exists(fileName))
                 {

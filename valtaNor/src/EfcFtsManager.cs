@@ -61,8 +61,7 @@ namespace valtaNor
                 {
                     var startHour = ServerSettings.Instance.FullTextStartHour;
                     var delta = ServerSettings.Instance.FullTextEndHour - startHour;
-                    int hoursToAdd = delta;
-                    hoursToAdd = delta > 0 ? hoursToAdd : hoursToAdd + 24;
+                    int hoursToAdd = delta > 0 ? delta : delta + 24;
                     var currentDateTime = DateTime.Now;
                     var startDateTime = new DateTime(currentDateTime.Year, currentDateTime.Month, currentDateTime.Day, startHour, 0, 0);
                     // Before today's start hour the window began yesterday, which covers windows
