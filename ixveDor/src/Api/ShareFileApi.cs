@@ -241,14 +241,14 @@ namespace ixveDor.Api
             var client = CreateRestSfClient(tokens);
             var item = client.Items.Get(GetItemUri(tokens, shareFileId)).Execute();
             var items = client.Items.Stream(GetItemUri(tokens, item.StreamID)).Execute();
-            var num = 1;
-            foreach (var i in items.Feed)
+            var versionNumber = 1;
+            foreach (var version in items.Feed)
             {
                 // Each entry is "id|creation date|id|isCurrent". Only the first stream entry gets
                 // "True", so the feed order decides which version counts as current. A missing
                 // creation date prints as DateTime.MinValue.
-                result.Add(i.Id + "|" + i.CreationDate.GetValueOrDefault().ToString("M/d/yyyy h:m:s tt", CultureInfo.InvariantCulture) + "|" + i.Id + "|" + (num == 1).ToString());
-                num++;
+                result.Add(version.Id + "|" + version.CreationDate.GetValueOrDefault().ToString("M/d/yyyy h:m:s tt", CultureInfo.InvariantCulture) + "|" + version.Id + "|" + (versionNumber == 1).ToString());
+                versionNumber++;
             }
             return result;
         }
@@ -288,16 +288,16 @@ namespace ixveDor.Api
                 parent = (Folder)client.Items.Get(GetItemUri(tokens, folderId)).Execute();
             // Files are uploaded one at a time. If one fails, the earlier ones stay uploaded and
             // no ids are returned.
-            foreach (var ud in data)
+            foreach (var file in data)
             {
                 var uploadSpecificationRequest = new UploadSpecificationRequest
                 {
-                    FileName = ud.FileName,
-                    FileSize = ud.FileData.Length,
+                    FileName = file.FileName,
+                    FileSize = file.FileData.Length,
                     Parent = parent.url
                 };
                 UploadResponse uploadResponse = client.GetFileUploader(uploadSpecificationRequest,
-                    new PlatformFileStream(ud.FileData, ud.FileData.Length, ud.FileName, null)).Upload();
+                    new PlatformFileStream(file.FileData, file.FileData.Length, file.FileName, null)).Upload();
                 // The id of each upload is taken from the first entry of its response. The ids are
                 // returned in the same order as data.
                 idsOfUploadedFiles.Add(uploadResponse[0].Id);
@@ -320,15 +320,15 @@ namespace ixveDor.Api
                 GetItemUri(tokens, parentId == "top"
                     ? "home"
                     : parentId)).Filter(new StartsWithFilter("Name", name, true)).Execute();
-            var num = 1;
+            var copyNumber = 1;
             var originalName = name;
             // The filter narrows the children, but names are compared exactly here. If "Report"
             // and "Report (1)" exist, the new folder is "Report (2)". The suffix always counts
             // from the original name, so it never becomes "Report (1) (1)".
             while (feed.Feed.Any(x => x.Name == name))
             {
-                name = String.Format("{0} ({1})", originalName, num);
-                num++;
+                name = String.Format("{0} ({1})", originalName, copyNumber);
+                copyNumber++;
             }
             return
                 client.Items.CreateFolder(
@@ -476,7 +476,7 @@ namespace ixveDor.Api
             // Progress reports carry fileId so callers can tell concurrent downloads apart.
             if (onTransferProgress != null)
             {
-                downloader.OnTransferProgress += (obj, args) =>
+                downloader.OnTransferProgress += (sender, args) =>
                 {
                     onTransferProgress.Invoke(new FileImportStatus
                                               {
