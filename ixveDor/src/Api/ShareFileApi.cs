@@ -27,7 +27,6 @@ namespace ixveDor.Api
 
         public static void TestShareFileAPI()
         {
-            var client = new ShareFileClient("https://secure.sf-api.com/sf/v3/");
             var api = new ShareFileApi();
             var login = new ShFileLoginModel() {Username = "test.user@example.com", Password = "<password>", Subdomain = "sampledev", ClientId = ClientId, ClientSecret = ClientSecret};
             api.Authenticate(login);
@@ -159,14 +158,13 @@ namespace ixveDor.Api
             int expiration, string shareFileFolderId)
         {
             // share via link
-            var urlToFolderToShare = PerformCreateLinkShareRequestAndGetLink(tokens,
+            return PerformCreateLinkShareRequestAndGetLink(tokens,
                                                         maxDownloads: maxDownloads,
                                                         requireUserInfo: requireUserInfo,
                                                         notify: notify,
                                                         expiration: expiration,
                                                         itemIds: new string[] { shareFileFolderId }
                                                         );
-            return urlToFolderToShare;
         }
 
         public string RequestFileWithLink(AccessTokensModel tokens, string folderId,
@@ -271,8 +269,7 @@ namespace ixveDor.Api
         public string GetParentId(AccessTokensModel tokens, string shareFileId)
         {
             var client = CreateRestSfClient(tokens);
-            var parentId = client.Items.Get(GetItemUri(tokens, shareFileId)).Execute().Parent.Id;
-            return parentId;
+            return client.Items.Get(GetItemUri(tokens, shareFileId)).Execute().Parent.Id;
         }
 
         public string[] UploadFileAngGetItemId(AccessTokensModel tokens, ShareFileDataModel[] data, string folderId)
