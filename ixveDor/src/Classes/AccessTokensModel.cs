@@ -75,10 +75,10 @@ namespace ixveDor.Classes
 		/// </summary>
 		public static string Serialize(AccessTokensModel modelToSerialize)
 		{
-			MemoryStream stream1 = new MemoryStream();
+			MemoryStream stream = new MemoryStream();
 			DataContractSerializer serializer = new DataContractSerializer(typeof(AccessTokensModel));
-			serializer.WriteObject(stream1, modelToSerialize);
-			StreamReader sr = new StreamReader(stream1);
+			serializer.WriteObject(stream, modelToSerialize);
+			StreamReader sr = new StreamReader(stream);
 			// WriteObject leaves the position at the end, so without rewinding ReadToEnd would
 			// return nothing.
 			sr.BaseStream.Position = 0;
@@ -88,14 +88,10 @@ namespace ixveDor.Classes
 
 		public static AccessTokensModel Deserialize(string data)
 		{
-			AccessTokensModel model = null;
-
 			DataContractSerializer deserializer = new DataContractSerializer(typeof(AccessTokensModel));
 			MemoryStream memoryStream = new MemoryStream(ASCIIEncoding.ASCII.GetBytes(data));
 			memoryStream.Position = 0;
-			model = deserializer.ReadObject(memoryStream) as AccessTokensModel;
-
-			return model;
+			return deserializer.ReadObject(memoryStream) as AccessTokensModel;
 		}
 	}
 }
