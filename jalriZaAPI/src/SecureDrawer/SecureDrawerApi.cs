@@ -31,9 +31,9 @@ namespace jalriZa.API.SecureDrawer
             // The result joins the status and message as "status: message". When the status is
             // empty the leading ':' is trimmed, though the space after it remains. For example,
             // "Not Found" with "bad id" gives "Not Found: bad id".
-            var msg1 = GetStatusDescription(wexc);
-            var msg2 = GetExceptionMessage(wexc);
-            return string.Format("{0}: {1}", msg1, msg2).TrimStart(':');
+            var statusDescription = GetStatusDescription(wexc);
+            var exceptionMessage = GetExceptionMessage(wexc);
+            return string.Format("{0}: {1}", statusDescription, exceptionMessage).TrimStart(':');
         }
 
         private static string GetExceptionMessage(WebException wexc)
@@ -1187,16 +1187,16 @@ namespace jalriZa.API.SecureDrawer
 
             List<byte[]> Chunks = new List<byte[]>();
 
-            int leftOver = 0;
+            int offset = 0;
             int bytesToRead = chunkSize;
             byte[] buffer = new byte[chunkSize];
 
-            while (leftOver < fileStream.Length)
+            while (offset < fileStream.Length)
             {
 
-                if (leftOver + chunkSize > fileStream.Length)
+                if (offset + chunkSize > fileStream.Length)
                 {
-                    bytesToRead = (int)(fileStream.Length - leftOver);
+                    bytesToRead = (int)(fileStream.Length - offset);
                     buffer = new byte[bytesToRead];
                 }
                 else
@@ -1210,7 +1210,7 @@ namespace jalriZa.API.SecureDrawer
 
                 Chunks.Add(buffer);
 
-                leftOver += bytesToRead;
+                offset += bytesToRead;
             }
 
             fileStream.Close();

@@ -93,13 +93,13 @@ namespace jalriZa.API.SecureDrawer
             {
                 if (fileStatus.ContainsKey(fileId))
                 {
-                    int p = 0;
-                    Int32.TryParse(fileStatus[fileId].ToString(), out p);
-                    if (p == 100)
+                    int percentage = 0;
+                    Int32.TryParse(fileStatus[fileId].ToString(), out percentage);
+                    if (percentage == 100)
                     {
                         fileStatus.Remove(fileId);
                     }
-                    return p;
+                    return percentage;
                 }
                 return 100;
             }
@@ -161,13 +161,13 @@ namespace jalriZa.API.SecureDrawer
             {
                 if (fileStatus.ContainsKey(fileId))
                 {
-                    int p = 0;
-                    Int32.TryParse(fileStatus[fileId].ToString(), out p);
-                    if (p == 100)
+                    int percentage = 0;
+                    Int32.TryParse(fileStatus[fileId].ToString(), out percentage);
+                    if (percentage == 100)
                     {
                         fileStatus.Remove(fileId);
                     }
-                    return p;
+                    return percentage;
                 }
                 return 100;
             }
