@@ -10,8 +10,7 @@ namespace jalriZa.API.SecureDrawer
         public static String GetExceptionFromResponse(Stream responseStream){
             using (var sr = new StreamReader(responseStream))
             {                
-                String tmp = sr.ReadToEnd();
-                return GetExceptionFromResponse(tmp);
+                return GetExceptionFromResponse(sr.ReadToEnd());
             }
         }
 
