@@ -133,7 +133,7 @@ namespace jalriZa.API.Utopia.Logic
                     index = index + readSize;
                     // With 40960 of 100000 bytes sent this gives 40; the final chunk always
                     // reports "100".
-                    int current = (int)(((double)index / (double)fileStream.Length) * 100);
+                    int current = (int)(((double)index / fileStream.Length) * 100);
                     string percentage = current.ToString();
                     if (index >= fileStream.Length)
                     {

@@ -53,7 +53,7 @@ namespace jalriZa.API.Utopia.Logic
 
 			try
 			{
-				mapId = LegacyFolderMappingController.GetMapping(utCreds.AccessToken, (long)nodeId);
+				mapId = LegacyFolderMappingController.GetMapping(utCreds.AccessToken, nodeId);
 			}
 			catch (System.Net.WebException e) when ((e.Response as System.Net.HttpWebResponse)?.StatusCode == System.Net.HttpStatusCode.NotFound)
 			{
@@ -173,7 +173,7 @@ namespace jalriZa.API.Utopia.Logic
 		private static Node CreateCabinet(List<Node> workspaces, UtopiaTokenCredentials utCreds)
 		{
 			// Single throws unless exactly one workspace belongs to the caller's account.
-			long parentId = (long)workspaces.Single(x => x.AccountID.Equals(utCreds.AccountID)).Id;
+			long parentId = workspaces.Single(x => x.AccountID.Equals(utCreds.AccountID)).Id;
 			return CreateNode(utCreds, parentId, NodeEnum.Cabinet, "SecureDrawer");
 		}
 

@@ -31,7 +31,7 @@ namespace jalriZa.API.Utopia.UtopiaSDInterface
             {
                 // Any failure from this lookup onward through the permission flags yields a blank
                 // admin with no folder permissions instead of an exception.
-                Role adminRole = RoleController.Get(utCreds.AccessToken, (long)loginId);
+                Role adminRole = RoleController.Get(utCreds.AccessToken, loginId);
                 newAdmin = new SdAdminUser
                 {
                     sdAdminInfo = new SdAdminInfo
@@ -92,7 +92,7 @@ namespace jalriZa.API.Utopia.UtopiaSDInterface
         public static SdGuestUser GetGuestUser(string authToken, int loginId)
         {
             UtopiaTokenCredentials utCreds = TokenManager.RetrieveUpdatedCredentials(authToken);
-            var role = RoleController.Get(utCreds.AccessToken, (long)loginId);
+            var role = RoleController.Get(utCreds.AccessToken, loginId);
             return role.ToSdGuestUser();
         }
 
@@ -135,7 +135,7 @@ namespace jalriZa.API.Utopia.UtopiaSDInterface
             if (result.sdFolderPermissions == null || result.sdFolderPermissions.Count() == 0)
             {
                 //Refetch the newly created role in order to get the system permissions
-                guestRole = RoleController.Get(utCreds.AccessToken, (long)guestRole.Id);
+                guestRole = RoleController.Get(utCreds.AccessToken, guestRole.Id);
                 // Override gives full write and delete on the drawer. If no drawer was requested,
                 // drawer is a blank node, so folderID and folder come from that empty node.
                 if (guestRole.SystemPermissions != null && guestRole.SystemPermissions.NodeOverride.Enabled)
