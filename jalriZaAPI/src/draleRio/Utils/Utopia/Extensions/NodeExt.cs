@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using efcCore.Classes.Util.SecureDrawer;
 using jalriZa.API.Utopia.DataClasses;
+using jalriZa.API.Utopia.Enums;
 
 namespace draleRio.Utils.Utopia.Extensions
 {
@@ -27,17 +28,17 @@ namespace draleRio.Utils.Utopia.Extensions
 		/// </summary>
 		public static bool IsCabinet(this Node node)
 		{
-			return Convert.ToInt32(node.SystemType) == 4;
+			return node.SystemType == NodeEnum.Cabinet;
 		}
 
 		public static bool IsDrawer(this Node node)
 		{
-			return Convert.ToInt32(node.SystemType) == 5;
+			return node.SystemType == NodeEnum.Drawer;
 		}
 
 		public static bool IsFile(this Node node)
 		{
-			return Convert.ToInt32(node.SystemType) == 7;
+			return node.SystemType == NodeEnum.File;
 		}
 
 		public static SdFolder ToSdFolder(this Node node)
