@@ -21,9 +21,9 @@ namespace jalriZa.API.Utopia.Logic
 		public static void PopulateWithFiles(List<SdFolder> folders, UtopiaTokenCredentials utCreds)
 		{
 			// Fills each folder in place; a null entry is skipped by the single-folder overload.
-			foreach (var s in folders)
+			foreach (var folder in folders)
 			{
-				PopulateWithFiles(s, utCreds);
+				PopulateWithFiles(folder, utCreds);
 			}
 		}
 
@@ -39,7 +39,7 @@ namespace jalriZa.API.Utopia.Logic
 			folder.sdFiles = new List<SdFile>();
 
 			// add the child files
-			PopulatewithChildrenFolders(folder, utCreds);
+			PopulateWithChildFiles(folder, utCreds);
 
 			// poplate the folder info
 			PoplateFileInfo(folder);
@@ -82,7 +82,7 @@ namespace jalriZa.API.Utopia.Logic
 			});
 		}
 
-		private static void PopulatewithChildrenFolders(SdFolder folder, UtopiaTokenCredentials utCreds)
+		private static void PopulateWithChildFiles(SdFolder folder, UtopiaTokenCredentials utCreds)
 		{
 			// Only file children are kept; sub-folders under this folder are not added.
 			NodeController.GetNodes(utCreds.AccessToken, folder.id).ForEach(child =>
@@ -108,7 +108,7 @@ namespace jalriZa.API.Utopia.Logic
 			// the cabinets' children as drawers.
 			var results = new List<Node>();
 
-			List<Node> batch0 = new List<Node>();
+			List<Node> workspaces = new List<Node>();
 			List<Node> cabinets = new List<Node>();
 			List<Node> drawers = new List<Node>();
 
@@ -116,8 +116,8 @@ namespace jalriZa.API.Utopia.Logic
 			// call sees every parent added so far.
 			List<BatchItem<Node>> batches = new List<BatchItem<Node>>();
 
-			batch0 = GetWorkspaceNodes(utCreds, batches);
-			cabinets = GetCabinetNodes(utCreds, batch0, batches);
+			workspaces = GetWorkspaceNodes(utCreds, batches);
+			cabinets = GetCabinetNodes(utCreds, workspaces, batches);
 			// The batch now holds workspaces and cabinets, so this returns children of both
 			// levels.
 			drawers = NodeBatchController.GetChildren(utCreds.AccessToken, batches).Where(x => !x.IsFile()).ToList();
@@ -186,14 +186,14 @@ namespace jalriZa.API.Utopia.Logic
 
 		public static Node CreateNode(UtopiaTokenCredentials utCreds, long? parentId, NodeEnum nodeType, string name)
 		{
-			var cabinate = new Node()
+			var node = new Node()
 			{
 				ParentID = parentId,
 				Name = name,
 				SystemType = nodeType
 			};
 
-			return NodeController.Create(utCreds.AccessToken, cabinate);
+			return NodeController.Create(utCreds.AccessToken, node);
 		}
 
 		#endregion Helper Functions

@@ -229,11 +229,11 @@ namespace jalriZa.API.Utopia.UtopiaSDInterface
             Node drawer;
             // The match is case-insensitive on the role's user name and ignores which cabinet the
             // drawer is in.
-            Node newDrawer = nodes.FirstOrDefault(x => x.IsDrawer() && x.Name.ToLower().Equals(role.UserName.ToLower()));
+            Node existingDrawer = nodes.FirstOrDefault(x => x.IsDrawer() && x.Name.ToLower().Equals(role.UserName.ToLower()));
 
-            if (newDrawer != null)
+            if (existingDrawer != null)
             {
-                drawer = newDrawer;
+                drawer = existingDrawer;
             }
             else
             {
