@@ -69,13 +69,13 @@ namespace jalriZa.API.Utopia.Logic
 			}
 		}
 
-		private static AuthAccount GetAuthAccount(SdAccountLogin login, SelectAuthAccounts saa)
+		private static AuthAccount GetAuthAccount(SdAccountLogin login, SelectAuthAccounts accounts)
 		{
-			if(saa.AuthAccount != null) return saa.AuthAccount;
+			if(accounts.AuthAccount != null) return accounts.AuthAccount;
 
 			// With no single account, exactly one account must match the mapping identifier, or
 			// Single throws.
-			return saa.AuthAccounts[saa.AuthAccounts.IndexOf(saa.AuthAccounts.Where(acct => acct.Identifier.ToString() == login.mappingIdentifier).Single())];
+			return accounts.AuthAccounts[accounts.AuthAccounts.IndexOf(accounts.AuthAccounts.Where(acct => acct.Identifier.ToString() == login.mappingIdentifier).Single())];
 		}
 
 		private static UtopiaTokenCredentials TryGetUtopiaCredential(string clientToken)
@@ -92,7 +92,7 @@ namespace jalriZa.API.Utopia.Logic
 			}
 
 			// Rebuilt because a failed TryGetValue sets the out variable to null.
-			return utopiaCredentials = new UtopiaTokenCredentials(clientToken);
+			return new UtopiaTokenCredentials(clientToken);
 		}
 
 		public static void AddOrUpdateInMemoryCredentials(long userId, UtopiaTokenCredentials utopiaCredentials)
