@@ -25,8 +25,8 @@ namespace jalriZa.API.Utopia.Controllers
         {
             // A null parentId adds no id parameter, so the query is "?operation=children"; with 42
             // it is "?operation=children&id=42".
-            var x = $"{(parentId == null ? "" : "&id=" + parentId.Value.ToString())}";
-            List<Node> nodes = ControllerBase.SendAndReceive<List<Node>>(GetRequest($"?operation=children{x}", cookie, "GET"));
+            var idParameter = $"{(parentId == null ? "" : "&id=" + parentId.Value.ToString())}";
+            List<Node> nodes = ControllerBase.SendAndReceive<List<Node>>(GetRequest($"?operation=children{idParameter}", cookie, "GET"));
 
             return nodes;
         }

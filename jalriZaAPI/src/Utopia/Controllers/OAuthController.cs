@@ -40,16 +40,16 @@ namespace jalriZa.API.Utopia.Controllers
             {
                 try
                 {
-                    var hc = CreateHttpClient();
+                    var client = CreateHttpClient();
                     var req = GenerateRefreshTokenRequest(utopiaCredentials.RefreshToken);
                     // The empty relative path posts to the client's base address, URL; the
                     // prepared message's own URL and Accept header are not used, only its content.
-                    var response = hc.PostAsync("", req.Content).Result;
+                    var response = client.PostAsync("", req.Content).Result;
 
                     response.EnsureSuccessStatusCode();
-                    string c = response.Content.ReadAsStringAsync().Result;
+                    string responseBody = response.Content.ReadAsStringAsync().Result;
 
-                    var refreshedUtopiaCredentials = JsonConvert.DeserializeObject<UtopiaTokenCredentials>(c);
+                    var refreshedUtopiaCredentials = JsonConvert.DeserializeObject<UtopiaTokenCredentials>(responseBody);
 
                     utopiaCredentials.Update(refreshedUtopiaCredentials);
                     // The account id is put back after Update, since the refreshed credentials may
@@ -72,10 +72,10 @@ namespace jalriZa.API.Utopia.Controllers
         {
             UtopiaTokenCredentials credentials = null;
 
-            var hc = CreateHttpClient();
+            var client = CreateHttpClient();
             var req = GenerateResourceOwnerRequest(username, password, mfa);
 
-            var response = hc.PostAsync("", req.Content).Result;
+            var response = client.PostAsync("", req.Content).Result;
 
             // A 400 is raised with the server's response body as the message.
             if (response.StatusCode == HttpStatusCode.BadRequest)
