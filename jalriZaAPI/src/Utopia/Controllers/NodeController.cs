@@ -9,16 +9,12 @@ namespace jalriZa.API.Utopia.Controllers
     {
         public static Node GetNode(string cookie, long nodeId)
         {
-            Node node = ControllerBase.SendAndReceive<Node>(GetRequest($"?id={nodeId}", cookie, "GET"));
-
-            return node;
+            return ControllerBase.SendAndReceive<Node>(GetRequest($"?id={nodeId}", cookie, "GET"));
         }
 
         public static List<Node> GetWorkspaces(string cookie)
         {
-            List<Node> nodes = ControllerBase.SendAndReceive<List<Node>>(GetRequest($"?operation=DATA", cookie, "GET"));
-
-            return nodes;
+            return ControllerBase.SendAndReceive<List<Node>>(GetRequest($"?operation=DATA", cookie, "GET"));
         }
 
         public static List<Node> GetNodes(string cookie, long? parentId = null)
@@ -26,34 +22,27 @@ namespace jalriZa.API.Utopia.Controllers
             // A null parentId adds no id parameter, so the query is "?operation=children"; with 42
             // it is "?operation=children&id=42".
             var idParameter = $"{(parentId == null ? "" : "&id=" + parentId.Value.ToString())}";
-            List<Node> nodes = ControllerBase.SendAndReceive<List<Node>>(GetRequest($"?operation=children{idParameter}", cookie, "GET"));
-
-            return nodes;
+            return ControllerBase.SendAndReceive<List<Node>>(GetRequest($"?operation=children{idParameter}", cookie, "GET"));
         }
 
         public static Node CreateWorkspace(string cookie, string name)
         {
             // GetRequest defaults to POST here; the anonymous object sends the name as a JSON body
             // with a "name" field.
-            Node root = ControllerBase.SendAndReceive<Node>(GetRequest($"?operation=root", cookie), new { name });
-            return root;
+            return ControllerBase.SendAndReceive<Node>(GetRequest($"?operation=root", cookie), new { name });
         }
 
         public static Node Create(string cookie, Node node)
         {
             // An empty apiMethod posts to "api/node" itself; the returned node is the server's
             // copy, not the argument.
-            Node node1 = ControllerBase.SendAndReceive<Node>(GetRequest($"", cookie, "POST"), node);
-
-            return node1;
+            return ControllerBase.SendAndReceive<Node>(GetRequest($"", cookie, "POST"), node);
         }
 
         public static Node Update(string cookie, Node node)
         {
             // The id comes from node.Id, so the node must carry the id of an existing node.
-            Node node1 = ControllerBase.SendAndReceive<Node>(GetRequest($"?id={node.Id}", cookie, "PUT"), node);
-
-            return node1;
+            return ControllerBase.SendAndReceive<Node>(GetRequest($"?id={node.Id}", cookie, "PUT"), node);
         }
 
         public static void Delete(string cookie, long nodeId)

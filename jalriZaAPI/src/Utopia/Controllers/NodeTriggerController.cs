@@ -10,18 +10,14 @@ namespace jalriZa.API.Utopia.Controllers
         public static NodeTrigger Get(string cookie, long id, TriggerTypeEnum triggerType)
         {
             // The enum is formatted by name in the query, not by its number.
-            NodeTrigger nodeTrigger = ControllerBase.SendAndReceive<NodeTrigger>(GetRequest($"?id={id}&triggerType={triggerType}", cookie, "GET"));
-
-            return nodeTrigger;
+            return ControllerBase.SendAndReceive<NodeTrigger>(GetRequest($"?id={id}&triggerType={triggerType}", cookie, "GET"));
         }
 
         public static NodeTrigger Post(string cookie, NodeTrigger trigger)
         {
             // The node id goes in the path, e.g. "api/NodeTrigger/42", and the trigger also
             // travels as the body.
-            NodeTrigger nodeTrigger = ControllerBase.SendAndReceive<NodeTrigger>(GetRequest($"/{trigger.NodeId}", cookie, "POST"), trigger);
-
-            return nodeTrigger;
+            return ControllerBase.SendAndReceive<NodeTrigger>(GetRequest($"/{trigger.NodeId}", cookie, "POST"), trigger);
         }
 
         /// <summary>

@@ -13,9 +13,7 @@ namespace jalriZa.API.Utopia.Controllers
         public static List<Role> Get(string cookie, RoleEnum roleType)
         {
             // The role type is sent as its integer value.
-            List<Role> roles = ControllerBase.SendAndReceive<List<Role>>(GetRequest($"?roleType=" + ((int)roleType).ToString(), cookie, "GET"));
-
-            return roles;
+            return ControllerBase.SendAndReceive<List<Role>>(GetRequest($"?roleType=" + ((int)roleType).ToString(), cookie, "GET"));
         }
 
         public static List<Role> Get(string cookie, RoleEnum roleType, string search)
@@ -23,16 +21,12 @@ namespace jalriZa.API.Utopia.Controllers
             // The search text is escaped for use in a query; a null search gives an empty
             // "search=" parameter.
             var escapedSearch = search == null ? null : Uri.EscapeDataString(search);
-            List<Role> roles = ControllerBase.SendAndReceive<List<Role>>(GetRequest($"?roleType={(int)roleType}&search={escapedSearch}", cookie, "GET"));
-
-            return roles;
+            return ControllerBase.SendAndReceive<List<Role>>(GetRequest($"?roleType={(int)roleType}&search={escapedSearch}", cookie, "GET"));
         }
 
         public static Role Get(string cookie, long roleId)
         {
-            Role role = ControllerBase.SendAndReceive<Role>(GetRequest($"?id=" + roleId.ToString(), cookie, "GET"));
-
-            return role;
+            return ControllerBase.SendAndReceive<Role>(GetRequest($"?id=" + roleId.ToString(), cookie, "GET"));
         }
 
         public static List<Role> Get(string cookie, List<int> roleIds)
@@ -43,16 +37,12 @@ namespace jalriZa.API.Utopia.Controllers
             // Only Id is filled on each role; this posts one batch item per id to look them up.
             var batch = roleIds.Select(id => new BatchItem<Role>() { BatchObject = new Role() { Id = id } }).ToList();
 
-            List<Role> roles = ControllerBase.SendAndReceive<List<Role>>(GetRequest(apiMethod, cookie, "POST"), batch);
-
-            return roles;
+            return ControllerBase.SendAndReceive<List<Role>>(GetRequest(apiMethod, cookie, "POST"), batch);
         }
 
         public static Role Create(string cookie, Role role)
         {
-            Role role1 = ControllerBase.SendAndReceive<Role>(GetRequest($"", cookie, "POST"), role);
-
-            return role1;
+            return ControllerBase.SendAndReceive<Role>(GetRequest($"", cookie, "POST"), role);
         }
 
         public static Role GetOrCreate(string cookie, Role role)
@@ -75,18 +65,14 @@ namespace jalriZa.API.Utopia.Controllers
         public static List<BatchItemResponse<Role>> CreateMissingRoles(string cookie, List<BatchItem<Role>> roles)
         {
             // Path becomes "api/RoleBatch?operation=CREATE".
-            List<BatchItemResponse<Role>> roles1 = ControllerBase.SendAndReceive<List<BatchItemResponse<Role>>>(GetRequest($"Batch?operation=CREATE", cookie, "POST"), roles);
-
-            return roles1;
+            return ControllerBase.SendAndReceive<List<BatchItemResponse<Role>>>(GetRequest($"Batch?operation=CREATE", cookie, "POST"), roles);
         }
 
         public static Role Update(string cookie, Role role)
         {
             // Role routes take the id in the path, "api/Role/7", unlike node routes, which use
             // "?id=".
-            Role role1 = ControllerBase.SendAndReceive<Role>(GetRequest($"/" + role.Id.ToString(), cookie, "PUT"), role);
-
-            return role1;
+            return ControllerBase.SendAndReceive<Role>(GetRequest($"/" + role.Id.ToString(), cookie, "PUT"), role);
         }
 
         public static void Delete(string cookie, long roleId)
