@@ -85,7 +85,6 @@ namespace jalriZa.API.APIUtils
 
         protected static Stream SendAndReceiveStream(HttpWebRequest request)
         {
-            var encoding = new UTF8Encoding(false);
             request.ContentLength = 0;
             return request.GetResponse().GetResponseStream();
         }

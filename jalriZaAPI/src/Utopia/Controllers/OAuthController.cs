@@ -101,7 +101,7 @@ namespace jalriZa.API.Utopia.Controllers
         {
             // Each call builds a new client with Basic authentication made from the client id and
             // secret joined by a colon.
-            var client = new HttpClient()
+            return new HttpClient()
             {
                 BaseAddress = new Uri(URL),
                 DefaultRequestHeaders =
@@ -112,8 +112,6 @@ namespace jalriZa.API.Utopia.Controllers
                                 string.Format("{0}:{1}", ClientId, ClientSecret))))
                 }
             };
-
-            return client;
         }
 
         private static HttpRequestMessage GenerateResourceOwnerRequest(string username, string password, string mfa)
@@ -149,12 +147,10 @@ namespace jalriZa.API.Utopia.Controllers
 
         private static HttpRequestMessage GenerateBaseOauthRequest()
         {
-            var req = new HttpRequestMessage(HttpMethod.Post, URL)
+            return new HttpRequestMessage(HttpMethod.Post, URL)
             {
                 Headers = { Accept = { new MediaTypeWithQualityHeaderValue("application/json") } }
             };
-
-            return req;
         }
 
         private static void UpdateCredentials(UtopiaTokenCredentials utCreds, HttpResponseMessage response)
