@@ -438,11 +438,11 @@ namespace jalriZa.API.SecureDrawer
         {
             try
             {
-                List<SdFolder> sdfolder;
+                List<SdFolder> sdfolders;
 
                 if (AuthTokenUtils.IsLegacyAuthToken(authToken))
                 {
-                    sdfolder = null;
+                    sdfolders = null;
 
                     var url = SDBaseUrl + "SDObject/GetDrawers";
                     var request = WebRequest.Create(url) as HttpWebRequest;
@@ -463,17 +463,17 @@ namespace jalriZa.API.SecureDrawer
                     // The using block ensures the stream is automatically closed.
                     using (var sr = new StreamReader(response.GetResponseStream()))
                     {
-                        sdfolder = Serializer.Deserialize<List<SdFolder>>(sr.ReadToEnd(), "/json");
+                        sdfolders = Serializer.Deserialize<List<SdFolder>>(sr.ReadToEnd(), "/json");
                     }
 
                     response.Close();
                 }
                 else
                 {
-                    sdfolder = UtopiaToSDObject.GetDrawers(authToken);
+                    sdfolders = UtopiaToSDObject.GetDrawers(authToken);
                 }
 
-                return sdfolder;
+                return sdfolders;
             }
             catch (WebException wexc)
             {
@@ -494,10 +494,10 @@ namespace jalriZa.API.SecureDrawer
         {
             try
             {
-                List<SdFolder> sdfolder;
+                List<SdFolder> sdfolders;
                 if (AuthTokenUtils.IsLegacyAuthToken(authToken))
                 {
-                    sdfolder = null;
+                    sdfolders = null;
 
                     var url = SDBaseUrl + "SDObject/GetFolders";
                     var request = WebRequest.Create(url) as HttpWebRequest;
@@ -519,17 +519,17 @@ namespace jalriZa.API.SecureDrawer
                     // The using block ensures the stream is automatically closed.
                     using (var sr = new StreamReader(response.GetResponseStream()))
                     {
-                        sdfolder = Serializer.Deserialize<List<SdFolder>>(sr.ReadToEnd(), "/json");
+                        sdfolders = Serializer.Deserialize<List<SdFolder>>(sr.ReadToEnd(), "/json");
                     }
 
                     response.Close();
                 }
                 else
                 {
-                    sdfolder = UtopiaToSDObject.GetFolders(authToken, parentID);
+                    sdfolders = UtopiaToSDObject.GetFolders(authToken, parentID);
                 }
 
-                return sdfolder;
+                return sdfolders;
             }
             catch (WebException wexc)
             {
@@ -1078,7 +1078,7 @@ namespace jalriZa.API.SecureDrawer
         {
             try
             {
-                List<SdUserGroupInfo> adGrpUser;
+                List<SdUserGroupInfo> adminGroups;
 
                 if (AuthTokenUtils.IsLegacyAuthToken(authToken))
                 {
@@ -1101,16 +1101,16 @@ namespace jalriZa.API.SecureDrawer
                     // The using block ensures the stream is automatically closed.
                     using (var sr = new StreamReader(response.GetResponseStream()))
                     {
-                        adGrpUser = Serializer.Deserialize<List<SdUserGroupInfo>>(sr.ReadToEnd(), "/json");
+                        adminGroups = Serializer.Deserialize<List<SdUserGroupInfo>>(sr.ReadToEnd(), "/json");
                     }
 
                     response.Close();
                 }
                 else
                 {
-                    adGrpUser = UtopiaToSDUser.GetAdminGroups(authToken);
+                    adminGroups = UtopiaToSDUser.GetAdminGroups(authToken);
                 }
-                return adGrpUser;
+                return adminGroups;
             }
             catch (WebException wexc)
             {
