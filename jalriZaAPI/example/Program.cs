@@ -27,15 +27,15 @@ namespace jalriZaAPI.Example
             try
             {
                 var accounts = SecureDrawerApi.GetAccounts(user, password, "");
-                foreach (var a in accounts)
-                    Console.WriteLine($"Account: {a.organization} (accountID {a.accountID}, loginID {a.loginID}, admin {a.isAdmin}, mapping {a.mappingIdentifier})");
+                foreach (var account in accounts)
+                    Console.WriteLine($"Account: {account.organization} (accountID {account.accountID}, loginID {account.loginID}, admin {account.isAdmin}, mapping {account.mappingIdentifier})");
 
                 var token = SecureDrawerApi.GetAuthToken(accounts.First());
                 Console.WriteLine($"Token ({(AuthTokenUtils.IsLegacyAuthToken(token) ? "legacy" : "Utopia")}): {token}");
 
                 var drawers = SecureDrawerApi.GetDrawers(token);
-                foreach (var d in drawers)
-                    Console.WriteLine($"Drawer: {d.name} (id {d.id}, {d.sdFiles?.Count ?? 0} files{(d.parent == null ? "" : ", in " + d.parent.name)})");
+                foreach (var drawer in drawers)
+                    Console.WriteLine($"Drawer: {drawer.name} (id {drawer.id}, {drawer.sdFiles?.Count ?? 0} files{(drawer.parent == null ? "" : ", in " + drawer.parent.name)})");
 
                 var bytes = File.ReadAllBytes(path);
                 var file = SecureDrawerApi.CreateFile(token, new SdFileUpload { folderID = drawers.First().id, name = Path.GetFileName(path), size = bytes.Length, note = "Sent by the example" });
@@ -57,8 +57,8 @@ namespace jalriZaAPI.Example
                     Console.WriteLine($"Import: {back.Length} bytes, {(back.SequenceEqual(bytes) ? "the same as" : "DIFFERENT from")} the local file");
                 }
 
-                foreach (var g in SecureDrawerApi.GetGuestUsers(token))
-                    Console.WriteLine($"Guest: {g.sdGuestUserInfo.login} ({g.sdGuestUserInfo.fullName}, loginID {g.loginID}, {g.sdFolderPermissions.Count} folders)");
+                foreach (var guest in SecureDrawerApi.GetGuestUsers(token))
+                    Console.WriteLine($"Guest: {guest.sdGuestUserInfo.login} ({guest.sdGuestUserInfo.fullName}, loginID {guest.loginID}, {guest.sdFolderPermissions.Count} folders)");
                 return 0;
             }
             catch (FaultException e)
