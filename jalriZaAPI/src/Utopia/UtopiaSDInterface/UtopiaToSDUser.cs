@@ -201,8 +201,8 @@ namespace jalriZa.API.Utopia.UtopiaSDInterface
             if (cabinet == null)
             {
                 // First throws if the node list has no account workspace for this account.
-                long workspace = nodes.First(x => x.AccountID.Equals((int)accountId) && x.SystemType == NodeEnum.Account).Id;
-                cabinet = NodeLogic.CreateNode(utCreds, workspace, NodeEnum.Cabinet, "SecureDrawer");
+                long workspaceId = nodes.First(x => x.AccountID.Equals((int)accountId) && x.SystemType == NodeEnum.Account).Id;
+                cabinet = NodeLogic.CreateNode(utCreds, workspaceId, NodeEnum.Cabinet, "SecureDrawer");
             }
             return cabinet;
         }
