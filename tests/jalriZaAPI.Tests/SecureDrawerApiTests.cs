@@ -183,6 +183,19 @@ namespace jalriZaAPI.Tests
             Assert.Equal(new[] { cabinet, workspace }, new[] { parent?.name, parent?.parent?.name });
         }
 
+        [Fact]
+        public void GetDrawers_UtopiaAccountWithoutACabinet_CreatesOneUnderItsWorkspace()
+        {
+            // Seeded: cara, admin of the Utopia account "Cedar Clinic", whose workspace holds nothing.
+            var token = SecureDrawerApi.GetAuthToken(SecureDrawerApi.GetAccounts("cara@cedar.test", "cara-pass", "").Single());
+
+            Assert.Empty(SecureDrawerApi.GetDrawers(token));
+
+            var accessToken = AuthTokenUtils.GetAccessTokenFromClientToken(token);
+            var children = NodeController.GetNodes(accessToken, NodeController.GetWorkspaces(accessToken).Single().Id);
+            Assert.Equal("Cabinet SecureDrawer", $"{children.Single().SystemType} {children.Single().Name}");
+        }
+
         [Theory]
         [InlineData("utopia", "Contracts", "2024")]
         [InlineData("legacy", "Tax Returns", "2023")]

@@ -173,7 +173,7 @@ namespace jalriZa.API.Utopia.Logic
 		private static Node CreateCabinet(List<Node> workspaces, UtopiaTokenCredentials utCreds)
 		{
 			// Single throws unless exactly one workspace belongs to the caller's account.
-			long parentId = workspaces.Single(x => x.AccountID.Equals(utCreds.AccountID)).Id;
+			long parentId = workspaces.Single(x => x.AccountID == utCreds.AccountID).Id;
 			return CreateNode(utCreds, parentId, NodeEnum.Cabinet, "SecureDrawer");
 		}
 
